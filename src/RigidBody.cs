@@ -119,7 +119,7 @@ namespace PDim2Rigid {
 					b=verticies[ i ]-a;
 					
 					// Polar moment of the triangle (origin, a, a+b) about the origin.
-					st=(a%b)/2*(a.sqr()/3+a*b/2+b.sqr()/3);
+					st=(a%b)/2*(a.sqr()/2+a*b/2+b.sqr()/6);
 					sI+=st;
 				}
 				if(sI==0){
