@@ -118,8 +118,9 @@ namespace PDim2Rigid {
 			return true;
 		}
 		/// <summary>
-		/// Tests only that each consecutive vertex pair has a non-negative cross product about the
-		/// origin, so the result depends on where the origin lies.
+		/// Tests that the turn at every vertex, the cross product of the edge into it and the edge
+		/// out of it, is non-negative: true for a convex polygon whose vertices run in the order
+		/// that gives a positive area (clockwise on the screen), wherever it lies.
 		/// </summary>
 		public static bool isConvex( Dim2Vector[] verticies ){
 			if ( verticies.Length < 3 ) return false;
@@ -130,7 +131,7 @@ namespace PDim2Rigid {
 				inext = i + 2;
 				if ( verticies.Length <= ip ) ip -= verticies.Length;
 				if ( verticies.Length <= inext ) inext -= verticies.Length;
-				if ( verticies[i] % verticies[ip] < 0 ) return false;
+				if ( ( verticies[ip] - verticies[i] ) % ( verticies[inext] - verticies[ip] ) < 0 ) return false;
 				i--;
 			}
 			return true;
