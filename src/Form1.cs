@@ -67,14 +67,12 @@ namespace PDim2Rigid {
 			return rb;
 		}
 
+		/// <summary>
+		/// つないだ2つの剛体どうしは衝突させない
+		/// </summary>
 		private void addJoint( RigidBody rb1, RigidBody rb2, Dim2Vector r1, Dim2Vector r2 ){
-			JointData jd = new JointData();
-			jd.rb1 = rb1;
-			jd.rb2 = rb2;
-			jd.r1 = r1;
-			jd.r2 = r2;
-			jd.doHitTest = false;
-			rigidBodies.AddJoint( jd );
+			rigidBodies.AddJoint( rb1, rb2, r1, r2 );
+			rigidBodies.joints[rigidBodies.joints.Count - 1].doHitTest = false;
 		}
 
 		/// <summary>
@@ -127,7 +125,6 @@ namespace PDim2Rigid {
 			int hWnd = (int) panelView.Handle;
 			int width = panelView.ClientSize.Width;
 			int height = panelView.ClientSize.Height;
-			if( width <= 0 || height <= 0 ) return;
 			int hdc = GDIFunctions.GetDC( hWnd );
 			using( GDIBackBuffer buffer = new GDIBackBuffer( hdc, width, height ) )
 			using( GDIBrush background = new GDIBrush( Color.White ) ){
