@@ -225,9 +225,11 @@ namespace PDim2Rigid
                     if (tmp_1 >= 0)
                     {
                         // Separating or resting residual: the impulse is stepped so the residual
-                        // moves to zero, scaled by scale1.
+                        // moves to zero, scaled by scale1, but not below zero, so it never pulls.
                         tmp_2 = -scale1 * tmp_1 / fmiCol[0].value;
                         x[2 * row] += tmp_2;
+                        if (x[2 * row] < 0)
+                            x[2 * row] = 0;
                     }
                     else
                     {

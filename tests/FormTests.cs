@@ -107,11 +107,14 @@ namespace PDim2Rigid.Tests {
 				Assert.Null( form.picked );
 
 				RigidBody top = form.rigidBodies.Pick( new Dim2Vector( 100, 262 ) );
+				RigidBody below = form.rigidBodies.Pick( new Dim2Vector( 100, 303 ) );
+				Dim2Vector belowPos = below.pos;
 				form.panelView_MouseDown( null, mouse( MouseButtons.Left, 100, 262 ) );
 				Assert.Same( top, form.picked );
 				form.panelView_MouseMove( null, mouse( MouseButtons.Left, 200, 162 ) );
 				steps( form, 40 );
 				Assert.True( ( top.pos - new Dim2Vector( 200, 162 ) ).norm() < 10, "follows the pointer" );
+				Assert.True( ( below.pos - belowPos ).norm() < 1, "the box below stays" );
 				form.panelView_MouseUp( null, mouse( MouseButtons.Left, 200, 162 ) );
 				Assert.Null( form.picked );
 				steps( form, 20 );
