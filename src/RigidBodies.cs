@@ -136,6 +136,9 @@ namespace PDim2Rigid {
 					bodies[i].pos.x<-1000 || bodies[i].pos.x>2000 ||
 					bodies[i].pos.y<-1000 ||bodies[i].pos.y>2000
 				){
+					//つながっていた関節とモーターも削除
+					joints.RemoveAll(jd=>jd.rb1==bodies[i] || jd.rb2==bodies[i]);
+					moters.RemoveAll(md=>md.rb1==bodies[i] || md.rb2==bodies[i]);
 					bodies.RemoveAt(i);
 				}
 			}

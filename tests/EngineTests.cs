@@ -20,5 +20,26 @@ namespace PDim2Rigid.Tests {
 			Assert.Equal( 0.375f, new RigidBody( poly( 0, 0, 2, 0, 2, 2, 0, 2 ), 1 ).rI, 4 );
 			Assert.Equal( 1/4.5f, new RigidBody( poly( 0, 0, 3, 0, 0, 3 ), 1 ).rI, 4 );
 		}
+
+		[Fact]
+		public void BodyLeavingAreaNoLongerPullsOrTurnsItsPartner(){
+			RigidBodies rbs = new RigidBodies();
+			RigidBody gone = new RigidBody( poly( 0, 0, 10, 0, 10, 10, 0, 10 ), 1 );
+			RigidBody partner = new RigidBody( poly( 0, 0, 10, 0, 10, 10, 0, 10 ), 1 );
+			gone.pos = new Dim2Vector( 2100, 100 );
+			partner.pos = new Dim2Vector( 100, 100 );
+			rbs.Add( gone );
+			rbs.Add( partner );
+			rbs.AddJoint( gone, partner, new Dim2Vector(), new Dim2Vector() );
+			MoterData md = new MoterData();
+			md.rb1 = gone;
+			md.rb2 = partner;
+			md.moment = 100;
+			rbs.moters.Add( md );
+			rbs.move1();
+			rbs.move2();
+			Assert.Equal( 0, partner.vel.x );
+			Assert.Equal( 0, partner.omega );
+		}
 	}
 }
