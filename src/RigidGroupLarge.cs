@@ -75,9 +75,9 @@ namespace PDim2Rigid
                 // Parallel-axis rule: each body adds its own inertia plus mass times squared
                 // distance from the group centre.
                 rISum += 1 / bodies[i].rI + tmp_rm * (bodies[i].pos - center).sqr();
-                // Angular momentum about the centre from each body's relative velocity; multiplied
-                // by rI below to give omega.
-                omega += tmp_rm * (bodies[i].pos - center) % (bodies[i].vel - vel);
+                // Angular momentum about the centre from each body's own spin and its relative
+                // velocity; multiplied by rI below to give omega.
+                omega += bodies[i].omega / bodies[i].rI + tmp_rm * (bodies[i].pos - center) % (bodies[i].vel - vel);
             }
 
             rI = 1 / rISum;

@@ -22,6 +22,16 @@ namespace PDim2Rigid.Tests {
 		}
 
 		[Fact]
+		public void GroupOfOneSpinningBodySpinsWithIt(){
+			RigidBodies rbs = new RigidBodies();
+			RigidBody rb = new RigidBody( poly( 0, 0, 10, 0, 10, 10, 0, 10 ), 1 );
+			rb.omega = 0.5f;
+			rbs.Add( rb );
+			rbs.devideToGroups();
+			Assert.Equal( 0.5f, rbs.groups[0].omega, 4 );
+		}
+
+		[Fact]
 		public void BodyLeavingAreaNoLongerPullsOrTurnsItsPartner(){
 			RigidBodies rbs = new RigidBodies();
 			RigidBody gone = new RigidBody( poly( 0, 0, 10, 0, 10, 10, 0, 10 ), 1 );
