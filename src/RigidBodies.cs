@@ -172,7 +172,7 @@ namespace PDim2Rigid {
 				return;
 			}
 			HitDataLong hd;
-			for(int j=body.hits.Count-1;j>=0;j--){
+			for(int j=body.hits.Count-1;j>=0 && groups[groups.Count-1].bodies.Count<maxGroupCount;j--){
 				hd = body.hits[j];
 				if(hd.isMaxAge()){
 					if(isGroup(hd.rb1,hd.rb2)){
