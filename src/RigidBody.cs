@@ -410,9 +410,9 @@ namespace PDim2Rigid {
 				points[i].X = (int)tverticies[i].x;
 				points[i].Y = (int)tverticies[i].y;
 			}
-			GDIFunctions.SelectObject(dc,GDIFunctions.GetStockObject(19));
+			GDIFunctions.SelectObject(dc,GDIFunctions.GetStockObject(GDIFunctions.DC_PEN));
 			GDIFunctions.SetDCPenColor(dc,GDIFunctions.ColorToInt(Color.Black));
-			GDIFunctions.SelectObject(dc,GDIFunctions.GetStockObject(18));
+			GDIFunctions.SelectObject(dc,GDIFunctions.GetStockObject(GDIFunctions.DC_BRUSH));
 			GDIFunctions.SetDCBrushColor(dc,GDIFunctions.ColorToInt(color));
 			GDIFunctions.Polygon(dc,points,points.Length);
 		}
