@@ -49,7 +49,7 @@ namespace PDim2Rigid {
 			c.y = a.y/f;
 			return c;
 		}
-		// zenkai senseki (hihongi <anti-commutative>)
+		// outer product (anti-commutative)
 		public static float operator%( Dim2Vector a, Dim2Vector b ){
 			return a.x*b.y - a.y*b.x;
 		}
